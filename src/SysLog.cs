@@ -97,7 +97,11 @@ namespace SysLog {
                 m_stream_writer = null;
             }
             // The true flag appends, so restarting on the same day keeps the earlier entries.
-            m_stream_writer = new StreamWriter(m_log_file, true, Encoding.UTF8);
+            try {
+                m_stream_writer = new StreamWriter(m_log_file, true, Encoding.UTF8);
+            } catch (Exception ex) {
+                LogMsgBox(LogLevel.c_error, "SYS_LOG", "打开日志文件失败！" + ex);
+            }
         }
 
         /// <summary>

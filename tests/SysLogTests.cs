@@ -130,5 +130,14 @@ namespace SysLog.Tests {
             Assert.Contains("Welcome to SharpX", console);
             Assert.Equal(6, console.Split('\n').Count(line => line.StartsWith("LOG>: ")));
         }
+
+        [Fact]
+        public void FolderFailureIsReportedNotThrown() {
+            File.WriteAllText(Path.Combine(m_dir, "LogFiles"), "");
+
+            m_log.LogWrite(LogLevel.c_info, "DB", "x");
+
+            Assert.StartsWith("E SYS_LOG 创建日志目录失败！", m_box[0]);
+        }
     }
 }
