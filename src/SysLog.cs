@@ -140,7 +140,9 @@ namespace SysLog {
         }
 
         public void LogMsgBox(LogLevel log_level, string log_cate, string log_info) {
-            EventOnLogPrint_Box(log_level, log_cate, log_info);
+            if (EventOnLogPrint_Box != null) {
+                EventOnLogPrint_Box(log_level, log_cate, log_info);
+            }
         }
 
         /// <summary>
@@ -188,15 +190,23 @@ namespace SysLog {
                     // abruptly.
                     m_stream_writer.Flush();
                 } catch (Exception ex) {
-                    m_stream_writer.Dispose();
-                    m_stream_writer.Close();
+                    // Disposing flushes the failed line again and may throw once more; the handle
+                    // is released either way. Dropping the writer and the date reopens the file on
+                    // the next write.
+                    try {
+                        m_stream_writer.Dispose();
+                        m_stream_writer.Close();
+                    } catch (Exception) {
+                    }
+                    m_stream_writer = null;
+                    m_log_date = 0;
                     LogMsgBox(LogLevel.c_error, "SYS_LOG", "写入日志信息失败！" + ex);
                 }
             }
         }
 
         public void LogGraph(LogLevel log_level, string log_cate, string log_info, string log_flag = "") {
-            if ("S" == log_flag) {
+            if ("S" == log_flag && EventOnLogPrint_Sys != null) {
                 EventOnLogPrint_Sys(new LogMsg(log_level, log_cate, log_info));
             }
         }

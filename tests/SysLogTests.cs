@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -138,6 +139,27 @@ namespace SysLog.Tests {
             m_log.LogWrite(LogLevel.c_info, "DB", "x");
 
             Assert.StartsWith("E SYS_LOG 创建日志目录失败！", m_box[0]);
+
+            // With no Box handler the failure is still not thrown.
+            m_log.EventOnLogPrint_Box -= OnBox;
+            m_log.m_log_date = 0;
+            m_log.LogWrite(LogLevel.c_info, "DB", "y");
+        }
+
+        [Fact]
+        public void WriteFailureIsReportedOnceAndLoggingRecovers() {
+            // A day file that links to /proc/self/oom_score_adj fails every flush, as a full disk
+            // does, since that file takes nothing but a number.
+            string path = Path.Combine(m_dir, "LogFiles", "App_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            Process.Start(new ProcessStartInfo("ln", "-s /proc/self/oom_score_adj " + path) { UseShellExecute = false }).WaitForExit();
+
+            m_log.LogWrite(LogLevel.c_info, "DB", "lost");
+            File.Delete(path);
+            m_log.LogWrite(LogLevel.c_info, "DB", "kept");
+
+            Assert.StartsWith("E SYS_LOG 写入日志信息失败！", Assert.Single(m_box));
+            Assert.Contains("kept", DayFile());
         }
     }
 }
