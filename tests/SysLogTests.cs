@@ -44,9 +44,12 @@ namespace SysLog.Tests {
             m_box.Add((char)log_level + " " + log_cate + " " + log_info);
         }
 
+        private string DayPath() {
+            return Path.Combine(m_dir, "LogFiles", "App_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+        }
+
         private string DayFile() {
-            string path = Path.Combine(m_dir, "LogFiles", "App_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(DayPath(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (StreamReader reader = new StreamReader(fs, Encoding.UTF8)) {
                 return reader.ReadToEnd();
             }
@@ -150,7 +153,7 @@ namespace SysLog.Tests {
         public void WriteFailureIsReportedOnceAndLoggingRecovers() {
             // A day file that links to /proc/self/oom_score_adj fails every flush, as a full disk
             // does, since that file takes nothing but a number.
-            string path = Path.Combine(m_dir, "LogFiles", "App_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            string path = DayPath();
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             Process.Start(new ProcessStartInfo("ln", "-s /proc/self/oom_score_adj " + path) { UseShellExecute = false }).WaitForExit();
 
