@@ -150,20 +150,20 @@ namespace SysLog {
         /// colour is left set on the console after the call.
         /// </summary>
         public void LogPrint(LogLevel log_level, string log_cate, string log_info) {
-            switch ((int)log_level) {
-                case (char)LogLevel.n_debug: Console.ForegroundColor = System.ConsoleColor.Gray; break;
-                case (char)LogLevel.n_info: Console.ForegroundColor = System.ConsoleColor.White; break;
-                case (char)LogLevel.n_hint: Console.ForegroundColor = System.ConsoleColor.Cyan; break;
-                case (char)LogLevel.n_warn: Console.ForegroundColor = System.ConsoleColor.Yellow; break;
-                case (char)LogLevel.n_error: Console.ForegroundColor = System.ConsoleColor.Red; break;
-                case (char)LogLevel.n_fatal: Console.ForegroundColor = System.ConsoleColor.Magenta; break;
-                case (char)LogLevel.c_debug: Console.ForegroundColor = System.ConsoleColor.Gray; break;
-                case (char)LogLevel.c_info: Console.ForegroundColor = System.ConsoleColor.White; break;
-                case (char)LogLevel.c_hint: Console.ForegroundColor = System.ConsoleColor.Cyan; break;
-                case (char)LogLevel.c_warn: Console.ForegroundColor = System.ConsoleColor.Yellow; break;
-                case (char)LogLevel.c_error: Console.ForegroundColor = System.ConsoleColor.Red; break;
-                case (char)LogLevel.c_fatal: Console.ForegroundColor = System.ConsoleColor.Magenta; break;
-                default: Console.ForegroundColor = System.ConsoleColor.White; break;
+            switch (log_level) {
+                case LogLevel.n_debug: Console.ForegroundColor = ConsoleColor.Gray; break;
+                case LogLevel.n_info: Console.ForegroundColor = ConsoleColor.White; break;
+                case LogLevel.n_hint: Console.ForegroundColor = ConsoleColor.Cyan; break;
+                case LogLevel.n_warn: Console.ForegroundColor = ConsoleColor.Yellow; break;
+                case LogLevel.n_error: Console.ForegroundColor = ConsoleColor.Red; break;
+                case LogLevel.n_fatal: Console.ForegroundColor = ConsoleColor.Magenta; break;
+                case LogLevel.c_debug: Console.ForegroundColor = ConsoleColor.Gray; break;
+                case LogLevel.c_info: Console.ForegroundColor = ConsoleColor.White; break;
+                case LogLevel.c_hint: Console.ForegroundColor = ConsoleColor.Cyan; break;
+                case LogLevel.c_warn: Console.ForegroundColor = ConsoleColor.Yellow; break;
+                case LogLevel.c_error: Console.ForegroundColor = ConsoleColor.Red; break;
+                case LogLevel.c_fatal: Console.ForegroundColor = ConsoleColor.Magenta; break;
+                default: Console.ForegroundColor = ConsoleColor.White; break;
             }
             Console.WriteLine(log_info);
         }
